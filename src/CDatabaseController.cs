@@ -225,14 +225,13 @@ namespace MgrControllayer
                 // the source path stays in the registry list.
                 Directory.Move(strSource, strTarget);
                 AddDatabaseDirectory(strTarget);
+                bResult = true;
             }
             catch (System.Exception expErr)
             {
                 CAVerDebug.ExceptionLog(expErr.Message);
             }
 
-            // bResult is never set to true here, so this always returns false even after a
-            // successful move.
             CAVerDebug.Log("- Return={0}", bResult);
             return bResult;
         }
@@ -250,9 +249,9 @@ namespace MgrControllayer
 
             try
             {
-                // Copies a single file and refuses to overwrite an existing target; the result is
-                // always false.
+                // Copies a single file and refuses to overwrite an existing target.
                 File.Copy(strSource, strTarget, false);
+                bResult = true;
             }
             catch (System.Exception expErr)
             {

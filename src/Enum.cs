@@ -278,6 +278,12 @@ namespace SHAREDSDK
 }
 namespace mshtml
 {
+    [ComImport]
+    [Guid("626FC520-A41E-11CF-A731-00A0C9082637")]
+    public interface IHTMLDocument
+    {
+    }
+
     /// <summary>
     /// The GUID and DispId values must match the COM interface exactly; a wrong value makes the
     /// cast or call fail at run time rather than at compile time.

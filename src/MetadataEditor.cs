@@ -1,5 +1,6 @@
 using TagLib;
 using TagLib.Mpeg4;
+using File = TagLib.File;
 
 namespace MgrControllayer
 {
