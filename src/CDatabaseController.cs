@@ -186,8 +186,7 @@ namespace MgrControllayer
                     IAVerFileSystemDatabase database = DorteRo.AVerFileSystemDatabaseFactory.CreateInstance(strDirectory + RECENTRAL_DB_NAME);
                     if (bDeleteFiles && database != null)
                     {
-                        // The result of the file deletion is overwritten below by the registry
-                        // removal, so it never reaches the caller.
+                        // The result of the file deletion is combined below with the registry removal.
                         bResult = database.DeleteDirectory(strDirectory);
 					}
                     // The database file is deleted even when bDeleteFiles is false; only the
@@ -196,7 +195,7 @@ namespace MgrControllayer
                     
                     // False when the folder was not in the registry list, even though the database
                     // file was deleted.
-                    bResult = RemoveDatabaseDirectory(strDirectory);
+                    bResult = RemoveDatabaseDirectory(strDirectory) && (false == bDeleteFiles || bResult);
                 }
                 catch (System.Exception expErr)
                 {
@@ -249,8 +248,8 @@ namespace MgrControllayer
 
             try
             {
-                // Copies a single file and refuses to overwrite an existing target.
-                File.Copy(strSource, strTarget, false);
+                // Copies the database file into the target folder and refuses to overwrite an existing one.
+                File.Copy(strSource + RECENTRAL_DB_NAME, strTarget + RECENTRAL_DB_NAME, false);
                 bResult = true;
             }
             catch (System.Exception expErr)
@@ -745,9 +744,8 @@ namespace MgrControllayer
         {
             CAVerDebug.Log("+");
             string strList = ReadFolderList();
-            // The test is a substring match on the raw list, so a path that is a prefix of a
-            // listed folder, e.g. "D:\Rec" against "D:\Rec2", counts as already present.
-            if ((Directory.Exists(strDirectory)) && (false == strList.Contains(strDirectory)))
+            // The test compares whole entries of the raw list.
+            if ((Directory.Exists(strDirectory)) && (-1 == Array.IndexOf(strList.Split(';'), strDirectory)))
             {
                 // Doubled backslashes are collapsed only after the duplicate test, so an
                 // unnormalized path is compared in its raw form.
@@ -768,11 +766,12 @@ namespace MgrControllayer
             bool bResult = false;
             string strList = ReadFolderList();
             strDirectory = strDirectory.Replace(@"\\", @"\");
-            if (true == strList.Contains(strDirectory))
+            string[] strDirs = strList.Split(';');
+            if (-1 != Array.IndexOf(strDirs, strDirectory))
             {
-                // Only the path text is removed and its ';' stays, e.g. "A;B;C" without "B"
+                // Only the matching entries are emptied and their ';' stays, e.g. "A;B;C" without "B"
                 // becomes "A;;C"; GetDatabaseDirectories drops the empty piece.
-                strList = strList.Replace(strDirectory, string.Empty);
+                strList = string.Join(";", Array.ConvertAll(strDirs, strDir => strDir == strDirectory ? string.Empty : strDir));
                 bResult = WriteFolderList(strList);
             }
 

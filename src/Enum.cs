@@ -286,10 +286,12 @@ namespace mshtml
 
     /// <summary>
     /// The GUID and DispId values must match the COM interface exactly; a wrong value makes the
-    /// cast or call fail at run time rather than at compile time.
+    /// cast or call fail at run time rather than at compile time. These interfaces are called
+    /// through IDispatch, so each call goes by its DispId rather than by its vtable slot.
     /// </summary>
     [ComImport]
     [Guid("332C4425-26CB-11D0-B483-00C04FD90119")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface IHTMLDocument2 : IHTMLDocument
     {
         IHTMLElementCollection forms { [return: MarshalAs(UnmanagedType.Interface)] [DispId(1010)] get; }
@@ -300,6 +302,7 @@ namespace mshtml
     [DefaultMember("item")]
     [ComImport]
     [Guid("3050F21F-98B5-11CF-BB82-00AA00BDCE0B")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface IHTMLElementCollection : IEnumerable
     {
         /// <summary>
@@ -312,6 +315,7 @@ namespace mshtml
     }
     [Guid("3050F1FF-98B5-11CF-BB82-00AA00BDCE0B")]
     [ComImport]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface IHTMLElement
     {
         /// <summary>
@@ -328,6 +332,7 @@ namespace mshtml
     /// </summary>
     [Guid("3050F1F7-98B5-11CF-BB82-00AA00BDCE0B"), DefaultMember("item")]
     [ComImport]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface IHTMLFormElement : IEnumerable
     {
         string action { [return: MarshalAs(UnmanagedType.BStr)] [DispId(1001)] get; [param: In, MarshalAs(UnmanagedType.BStr)] [DispId(1001)] set; }

@@ -17,23 +17,23 @@ namespace MgrControllayer
             //Support metadata fields: Title, Description, Comment
             if (".MP4" == structMF.strFileType)
             {
-                File file = TagLib.File.Create(structMF.strFilePath);
-                
-                file.Tag.Title = structMF.strFileName;
+                using (File file = TagLib.File.Create(structMF.strFilePath))
+                {
+                    file.Tag.Title = structMF.strFileName;
 
-                // The cast assumes the file is MP4; TagLib#'s GetTag with no create flag may
-                // return null if the file has no Apple tag.
-                TagLib.Mpeg4.AppleTag tagMeta = (TagLib.Mpeg4.AppleTag)file.GetTag(TagTypes.Apple);
-                // Data box flag 1 marks the payload as UTF-8 text, which matches the encoding used
-                // to build the bytes.
-                TagLib.Mpeg4.AppleDataBox filedatabox = new TagLib.Mpeg4.AppleDataBox(ByteVector.FromString(structMF.strFileDescription, StringType.UTF8), 1);
-                tagMeta.SetData(BOXTYPE_LDES, new TagLib.Mpeg4.AppleDataBox[] { filedatabox });
-                file.Tag.Comment = structMF.strFileComment;
+                    // The cast assumes the file is MP4; TagLib#'s GetTag with no create flag may
+                    // return null if the file has no Apple tag.
+                    TagLib.Mpeg4.AppleTag tagMeta = (TagLib.Mpeg4.AppleTag)file.GetTag(TagTypes.Apple);
+                    // Data box flag 1 marks the payload as UTF-8 text, which matches the encoding used
+                    // to build the bytes.
+                    TagLib.Mpeg4.AppleDataBox filedatabox = new TagLib.Mpeg4.AppleDataBox(ByteVector.FromString(structMF.strFileDescription, StringType.UTF8), 1);
+                    tagMeta.SetData(BOXTYPE_LDES, new TagLib.Mpeg4.AppleDataBox[] { filedatabox });
+                    file.Tag.Comment = structMF.strFileComment;
 
-                // Title, description and comment are written in one save; an exception from here
-                // leaves the file undisposed.
-                file.Save();
-                file.Dispose();
+                    // Title, description and comment are written in one save; the file is disposed
+                    // even when it throws.
+                    file.Save();
+                }
 
                 return true;
             }
@@ -47,10 +47,11 @@ namespace MgrControllayer
             //Get Title filed value from mp4 file
             if (".MP4" == structMF.strFileType)
             {
-                // Opened only for reading and never disposed, so the file handle stays open until
-                // collection.
-                File file = TagLib.File.Create(structMF.strFilePath);
-                strName = file.Tag.Title;
+                // Opened only for reading and disposed once the title is read.
+                using (File file = TagLib.File.Create(structMF.strFilePath))
+                {
+                    strName = file.Tag.Title;
+                }
             }
 
             return strName;
@@ -62,11 +63,13 @@ namespace MgrControllayer
             //Get Description filed value from mp4 file
             if (".MP4" == structMF.strFileType)
             {
-                File file = TagLib.File.Create(structMF.strFilePath);
-                TagLib.Mpeg4.AppleTag tagMeta = (TagLib.Mpeg4.AppleTag)file.GetTag(TagTypes.Apple);
-                // Returns every text value stored under the description atom, so several
-                // descriptions can come back.
-                strDescription = tagMeta.GetText(BOXTYPE_LDES);
+                using (File file = TagLib.File.Create(structMF.strFilePath))
+                {
+                    TagLib.Mpeg4.AppleTag tagMeta = (TagLib.Mpeg4.AppleTag)file.GetTag(TagTypes.Apple);
+                    // Returns every text value stored under the description atom, so several
+                    // descriptions can come back.
+                    strDescription = tagMeta.GetText(BOXTYPE_LDES);
+                }
             }
 
             return strDescription;
@@ -78,8 +81,10 @@ namespace MgrControllayer
             //Get Comment filed value from mp4 file
             if (".MP4" == structMF.strFileType)
             {
-                File file = TagLib.File.Create(structMF.strFilePath);
-                strComment = file.Tag.Comment;
+                using (File file = TagLib.File.Create(structMF.strFilePath))
+                {
+                    strComment = file.Tag.Comment;
+                }
             }
 
             return strComment;

@@ -248,9 +248,13 @@ namespace MgrControllayer.Tests
         public void RemoveDatabaseKeepsTheVideosUnlessAsked()
         {
             string strKept = CreatedFolder();
+            string strLonger = strKept + "-2";
+            Directory.CreateDirectory(strLonger);
+            Assert.True(Ctrl.CreateDatabase(strLonger));
             Assert.True(Ctrl.RemoveDatabase(strKept));
             Assert.False(File.Exists(strKept + DB_NAME));
             Assert.DoesNotContain(strKept, Ctrl.GetDatabaseDirectories());
+            Assert.Contains(strLonger, Ctrl.GetDatabaseDirectories());
             Assert.True(File.Exists(Path.Combine(strKept, "a.mp4")));
 
             string strDeleted = CreatedFolder();
@@ -273,7 +277,7 @@ namespace MgrControllayer.Tests
             Assert.Equal("Halo", Ctrl.GetDbFile(Path.Combine(strTarget, "a.mp4")).GameTag);
 
             string strCopy = NewFolder();
-            Assert.True(Ctrl.CopyDatabase(strTarget + DB_NAME, strCopy + DB_NAME));
+            Assert.True(Ctrl.CopyDatabase(strTarget, strCopy));
             Assert.True(File.Exists(strCopy + DB_NAME));
         }
     }
