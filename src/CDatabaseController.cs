@@ -423,7 +423,7 @@ namespace MgrControllayer
                 CAVerDebug.Log(strDir);
                 if (true == Directory.Exists(strDir))
                 {
-                    listResult.Add((strDir));
+                    listResult.Add(strDir);
                 }
             }
 
