@@ -440,13 +440,13 @@ namespace MgrControllayer
             {
                 if (null != Watcher)
                 {
-                    foreach (DbFile DbFile in Watcher.Database.GetFiles(strDir))
+                    foreach (DbFile file in Watcher.Database.GetFiles(strDir))
                     {
                         // Keeps only the names the watcher accepts as target files, so entries for
                         // other file types are not returned.
-                        if (true == Watcher.IsTargetFile(DbFile.FileName))
+                        if (true == Watcher.IsTargetFile(file.FileName))
                         {   
-                            listDbFiles.Add(DbFile);
+                            listDbFiles.Add(file);
                         }
                     }
                 }
