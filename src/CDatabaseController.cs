@@ -395,8 +395,7 @@ namespace MgrControllayer
                     {
                         strDir = strDir.Replace(Watcher.strDirectory, "");
                     }
-                    // The zero argument is passed through unchanged; its meaning lies with the
-                    // database implementation.
+                    // The zero count asks the database for every match, with no limit.
                     listDbFiles = Watcher.Database.Search(Watcher.Database.GetDbDirectory(strDir), strKeyword, strGameTag, strSubTag, order, bAscendant, 0, Watcher.strFileFilters);
                 }
             }
